@@ -1,5 +1,5 @@
 using Nova.LCT.GigabitSystem.Log;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
@@ -339,7 +339,7 @@ namespace LCT.Utils.Helpers
                         do
                         {
                             size = fileStreamIn.Read(_buffer, _iZero, _bufSize);
-                            crc.Update(_buffer, _iZero, size);
+                            crc.Update(new ArraySegment<byte>(_buffer, _iZero, size));
                             s.Write(_buffer, _iZero, size);
                         } while (size > _iZero);
                         entry.Crc = crc.Value;

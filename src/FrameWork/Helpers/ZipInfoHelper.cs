@@ -13,7 +13,7 @@ namespace LCT.Utils.Helpers
         // 缓冲区大小
         private readonly int _bufSize;
         private const int _iZero = 0;
-        private readonly string _pathStr = "\\";
+        private readonly string _pathStr = Path.DirectorySeparatorChar.ToString();
 
         public ZipInfoHelper(int bufSize = 4096)
         {
@@ -321,7 +321,7 @@ namespace LCT.Utils.Helpers
                 {
                     if (Directory.Exists(file))
                     {
-                        ZipFolder(file, zipFilePath);
+                        AddFolderToZip(s, file, file.Substring(strFile.LastIndexOf(_pathStr) + 1));
                     }
                     else
                     {

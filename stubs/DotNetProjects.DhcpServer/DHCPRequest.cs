@@ -93,16 +93,10 @@ namespace DotNetProjects.DhcpServer
             packet[0] = 2;
             packet[1] = _header[1];
             packet[2] = _header[2];
-            for (int i = 4; i < 12; i++)
-            {
-                packet[i] = _header[i]; //xid、secs、flags
-            }
-            CopyTo(packet, 16, ip);
-            CopyTo(packet, 20, _server.ServerAddress);
-            for (int i = 24; i < 44; i++)
-            {
-                packet[i] = _header[i]; //giaddr、chaddr
-            }
+            CopyTo(packet, 4, _header.Skip(4).Take(8).ToArray()); //xid、secs、flags
+            CopyTo(packet, 16, ip.GetAddressBytes());
+            CopyTo(packet, 20, _server.ServerAddress.GetAddressBytes());
+            CopyTo(packet, 24, _header.Skip(24).Take(20).ToArray()); //giaddr、chaddr
             CopyTo(packet, 236, MagicCookie);
             AddOption(packet, DHCPOption.DHCPMessageType, new[] { (byte)msgType });
             AddOption(packet, DHCPOption.DHCPServerIdentifier, replyOptions.ServerIdentifier?.GetAddressBytes());
@@ -116,11 +110,6 @@ namespace DotNetProjects.DhcpServer
             AddOption(packet, DHCPOption.DomainNameServer, replyOptions.DomainNameServers?.Where(a => a.AddressFamily == AddressFamily.InterNetwork).SelectMany(a => a.GetAddressBytes()).ToArray());
             packet.Add((byte)DHCPOption.End);
             _server.Socket.SendTo(packet.ToArray(), new IPEndPoint(_server.BroadcastAddress, 68));
-        }
-
-        private static void CopyTo(List<byte> packet, int offset, IPAddress address)
-        {
-            CopyTo(packet, offset, address.GetAddressBytes());
         }
 
         private static void CopyTo(List<byte> packet, int offset, byte[] bytes)

@@ -54,7 +54,7 @@ namespace LCT.Utils.Tests
         }
 
         [Fact]
-        public void ZipfileAndUnZipfile_OneFile()
+        public void ZipfileAndUnZipfile_OneFile_SeveralFiles_EmptyZip()
         {
             string zip = Path.Combine(_root, "one.zip");
             Assert.True(_helper.Zipfile(Write("data.bin", "payload"), zip));
@@ -63,6 +63,16 @@ namespace LCT.Utils.Tests
             _helper.UnZipfile(zip, Path.Combine(_root, "out"));
 
             Assert.Equal("payload", File.ReadAllText(Path.Combine(_root, "out", "data.bin")));
+
+            string more = Path.Combine(_root, "more.zip");
+            Assert.True(_helper.ZipMoreFiles(new List<string> { Write("a.txt", "a"), Write("b.txt", "b") }, more));
+            string empty = Path.Combine(_root, "empty.zip");
+            new ZipOutputStream(File.Create(empty)).Dispose();
+
+            _helper.UnZipfile(more, Path.Combine(_root, "out"));
+            _helper.UnZipfile(empty, Path.Combine(_root, "out"));
+
+            Assert.Equal("b", File.ReadAllText(Path.Combine(_root, "out", "b.txt")));
         }
 
         [Fact]
@@ -119,7 +129,7 @@ namespace LCT.Utils.Tests
         }
 
         [Fact]
-        public void UnZipBytes_WritesEntries()
+        public void UnZipBytes_WritesEntries_SkipsFolderEntries()
         {
             string zip = Path.Combine(_root, "src.zip");
             Assert.True(_helper.Zipfile(new[] { MakeTree() }, zip));
@@ -127,6 +137,17 @@ namespace LCT.Utils.Tests
             Assert.True(_helper.UnZipBytes(File.ReadAllBytes(zip), Path.Combine(_root, "out"), true));
 
             Assert.Equal("c", File.ReadAllText(Path.Combine(_root, "out", "src", "sub", "inner", "c.txt")));
+
+            MemoryStream withFolder = new MemoryStream();
+            using (ZipOutputStream s = new ZipOutputStream(withFolder))
+            {
+                s.PutNextEntry(new ZipEntry("dir/"));
+                s.PutNextEntry(new ZipEntry("dir/d.txt"));
+                s.Write(Encoding.ASCII.GetBytes("d"), 0, 1);
+            }
+
+            Assert.True(_helper.UnZipBytes(withFolder.ToArray(), Path.Combine(_root, "out"), true));
+            Assert.Equal("d", File.ReadAllText(Path.Combine(_root, "out", "dir", "d.txt")));
         }
 
         [Fact]

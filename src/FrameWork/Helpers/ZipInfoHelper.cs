@@ -199,7 +199,7 @@ namespace LCT.Utils.Helpers
                     string fileName = Path.GetFileName(zipEntry.Name);
                     if (string.IsNullOrEmpty(fileName))
                     {
-                        return false;
+                        continue;
                     }
                     GetEntryFullPath(entryPath, zipEntry.Name);
                     string unzipPath = GetUnZipPath(zipEntry.Name, entryPath, fileName);
@@ -233,17 +233,20 @@ namespace LCT.Utils.Helpers
             FileStream streamWriter;
             FileStream streamReader = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
             ZipInputStream s = new ZipInputStream(streamReader);
-            ZipEntry theEntry = s.GetNextEntry();
-            streamWriter = new FileStream(GetEntryFullPath(entryFilePath, theEntry.Name), FileMode.Create, FileAccess.Write);
-            int size;
-            do
+            ZipEntry theEntry;
+            while ((theEntry = s.GetNextEntry()) != null)
             {
-                size = s.Read(_buffer, _iZero, _bufSize);
-                streamWriter.Write(_buffer, _iZero, size);
+                streamWriter = new FileStream(GetEntryFullPath(entryFilePath, theEntry.Name), FileMode.Create, FileAccess.Write);
+                int size;
+                do
+                {
+                    size = s.Read(_buffer, _iZero, _bufSize);
+                    streamWriter.Write(_buffer, _iZero, size);
+                }
+                while (size > _iZero);
+                streamWriter.Close();
             }
-            while (size > _iZero);
             s.Close();
-            streamWriter.Close();
             streamReader.Close();
         }
 

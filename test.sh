@@ -11,5 +11,9 @@ ip link add lct0 type veth peer name lct1
 ip link set lct0 up
 ip link set lct1 up
 ip addr add 198.51.100.1/24 dev lct0
+ip link add lct2 type veth peer name lct3
+ip link set lct2 up
+ip link set lct3 up
+ip addr add 203.0.113.1/24 dev lct2
 dotnet test tests/LCT.Utils.Tests --no-build
 '

@@ -521,6 +521,7 @@ namespace LCT.Utils.Helpers
                 item.Stop();
             }
             dhcpServerManagerTs.Clear();
+            dhcpServerManagerT = null;
         }
         /// <summary>
         /// 检查网卡是否有更改，目前使用轮询去实现这个功能
@@ -543,7 +544,9 @@ namespace LCT.Utils.Helpers
                 {
                     if (dhcpServerManagerT == null)
                         GetFirstIPv4Address(iface);
-                    flag = true;
+                    //运行DHCP服务的网卡仍在线
+                    if (dhcpServerManagerT?.MnetworkInterface.Id == iface.Id)
+                        flag = true;
                 }
             }
             if (flag==false && dhcpServerManagerT != null)

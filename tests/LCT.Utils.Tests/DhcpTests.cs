@@ -1,6 +1,7 @@
 using LCT.Utils.Helpers;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -12,7 +13,7 @@ using Xunit;
 namespace LCT.Utils.Tests
 {
     /// <summary>
-    /// DHCP测试：需要 root 与 test.sh 的网络命名空间（lct0 为 198.51.100.1/24），同一类内依次运行，不会同时占用 67、68 端口
+    /// DHCP测试：需要 root 与 test.sh 的网络命名空间（lct0 为 198.51.100.1/24，lct2 为 203.0.113.1/24），同一类内依次运行，不会同时占用 67、68 端口
     /// </summary>
     public class DhcpTests
     {
@@ -123,7 +124,7 @@ namespace LCT.Utils.Tests
         }
 
         [Fact]
-        public void NetworkInterfaceChangeTracker_RunsDhcpOnGatewaylessEthernet()
+        public void NetworkInterfaceChangeTracker_RunsDhcpOnGatewaylessEthernet_MovesWithTheLink_Restarts()
         {
             IPAddress lct0 = IPAddress.Parse("198.51.100.1");
             NetworkInterfaceChangeTracker tracker = new NetworkInterfaceChangeTracker();
@@ -133,13 +134,21 @@ namespace LCT.Utils.Tests
                 Assert.True(SpinWait.SpinUntil(() => tracker.dhcpServerManagerTs.Count == 1, 3000));
                 Assert.Equal(lct0, tracker.dhcpServerManagerTs[0].MIp);
                 Assert.Equal(IPAddress.Parse("198.51.100.2"), YourAddress(Exchange(lct0, Packet(Discover, 1, 6))));
+                // lct0 断开后，服务移到仍连着的 lct2
+                Process.Start("ip", "link set lct1 down").WaitForExit();
+                Assert.True(SpinWait.SpinUntil(() => tracker.dhcpServerManagerTs.FirstOrDefault()?.MIp.ToString() == "203.0.113.1", 12000));
+                Assert.Single(tracker.dhcpServerManagerTs);
             }
             finally
             {
+                Process.Start("ip", "link set lct1 up").WaitForExit();
                 tracker.StopTracking();
             }
             Assert.Empty(tracker.dhcpServerManagerTs);
             Assert.Null(Exchange(lct0, Packet(Discover, 1, 7)));
+            tracker.StartTracking();
+            Assert.True(SpinWait.SpinUntil(() => tracker.dhcpServerManagerTs.Count == 1, 3000));
+            tracker.StopTracking();
         }
     }
 }

@@ -148,11 +148,11 @@ namespace LCT.Utils.Helpers
                     {
                         firstpath = firstpath.Substring(_iZero, firstpath.IndexOf(_pathStr) + 1);
                     }
-                    string currectpath = System.IO.Path.GetDirectoryName(zipEntry.Name);
+                    string currentpath = System.IO.Path.GetDirectoryName(zipEntry.Name);
                     string fileName = Path.GetFileName(zipEntry.Name);
                     GetEntryFullPath(entryPath, zipEntry.Name);
                     string unzipPath = GetUnZipPath(zipEntry.Name, entryPath, fileName);
-                    if (currectpath == firstpath)
+                    if (currentpath == firstpath)
                     {
                         unzipPath = entryPath + _pathStr + firstpath;
                     }
@@ -160,7 +160,7 @@ namespace LCT.Utils.Helpers
                     {
                         //创建文件
                         DeleteFile(unzipPath + _pathStr + fileName, isconvert);
-                        FileStreamWirte(zipInputStream, unzipPath + _pathStr + fileName);
+                        FileStreamWrite(zipInputStream, unzipPath + _pathStr + fileName);
                     }
                 }//end while
                 zipInputStream.Close();
@@ -195,7 +195,7 @@ namespace LCT.Utils.Helpers
                     {
                         firstpath = firstpath.Substring(_iZero, firstpath.IndexOf(_pathStr) + 1);
                     }
-                    string currectpath = System.IO.Path.GetDirectoryName(zipEntry.Name);
+                    string currentpath = System.IO.Path.GetDirectoryName(zipEntry.Name);
                     string fileName = Path.GetFileName(zipEntry.Name);
                     if (string.IsNullOrEmpty(fileName))
                     {
@@ -203,13 +203,13 @@ namespace LCT.Utils.Helpers
                     }
                     GetEntryFullPath(entryPath, zipEntry.Name);
                     string unzipPath = GetUnZipPath(zipEntry.Name, entryPath, fileName);
-                    if (currectpath == firstpath)
+                    if (currentpath == firstpath)
                     {
                         unzipPath = entryPath + _pathStr + firstpath;
                     }
                     //创建文件
                     DeleteFile(unzipPath + _pathStr + fileName, isconvert);
-                    FileStreamWirte(zipInputStream, unzipPath + _pathStr + fileName);
+                    FileStreamWrite(zipInputStream, unzipPath + _pathStr + fileName);
 
                 }//end while
                 zipInputStream.Close();
@@ -413,7 +413,7 @@ namespace LCT.Utils.Helpers
         }
 
         // 把输入流写入到文件流
-        private void FileStreamWirte(ZipInputStream zipStream, string filePath)
+        private void FileStreamWrite(ZipInputStream zipStream, string filePath)
         {
             using (FileStream outStream = File.Create(filePath))
             {

@@ -23,9 +23,9 @@ namespace LCT.Utils.Helpers
         /// <returns></returns>
         public static HDReModeState GetHDRMode(byte data)
         {
-            if (data == Convert.ToByte(88))
+            if (data == 88)
                 return HDReModeState.always;
-            else if (data == Convert.ToByte(120))
+            else if (data == 120)
                 return HDReModeState.start;
             else
                 return HDReModeState.none;
@@ -38,9 +38,9 @@ namespace LCT.Utils.Helpers
         /// <returns></returns>
         public static PQMode GetPQMode(byte data)
         {
-            if (data == Convert.ToByte(88))
+            if (data == 88)
                 return PQMode.ensure;
-            else if (data == Convert.ToByte(120))
+            else if (data == 120)
                 return PQMode.benchmark;
             else
                 return PQMode.unused88;
@@ -56,8 +56,7 @@ namespace LCT.Utils.Helpers
         /// <returns>详情</returns>
         public static string GetStringByTG(string commPort, int senderIndex, int portIndex, int scanBdIndex, UInt32 addr)
         {
-            string str = string.Format("接收卡序号详情：【{0}-{1}-{2}-{3}-{4}】", commPort, senderIndex, portIndex, scanBdIndex, GetHexString(addr));
-            return str;
+            return string.Format("接收卡序号详情：【{0}-{1}-{2}-{3}-{4}】", commPort, senderIndex, portIndex, scanBdIndex, GetHexString(addr));
         }
 
 

@@ -127,23 +127,23 @@ namespace LCT.Utils.Helpers
 
 
 
-        public static bool UnZip(string zipFilePath, string password, string unZipDir,out string framewarePath)
+        public static bool UnZip(string zipFilePath, string password, string unZipDir,out string firmwarePath)
         {
             SystemLogCtrl.Info("Form_UpdateFirmware-解压固件包");
-            framewarePath = "";
+            firmwarePath = "";
             try
             {
                 if (unZipDir == string.Empty)
                     unZipDir = zipFilePath.Replace(Path.GetFileName(zipFilePath), Path.GetFileNameWithoutExtension(zipFilePath));
-                framewarePath = unZipDir;
+                firmwarePath = unZipDir;
                 if (!unZipDir.EndsWith("/"))
                     unZipDir += "/";
                 if (!Directory.Exists(unZipDir)) {
                     Directory.CreateDirectory(unZipDir);
                 }
                 ZipConstants.DefaultCodePage = Encoding.GetEncoding("UTF-8").CodePage;
-                UnZipFirst(zipFilePath, password, unZipDir,out string framewareName);
-                framewarePath=Path.Combine(framewarePath, framewareName);
+                UnZipEntries(zipFilePath, password, unZipDir,out string firmwareName);
+                firmwarePath=Path.Combine(firmwarePath, firmwareName);
                 return true;
             }
             catch (Exception ex)
@@ -153,9 +153,9 @@ namespace LCT.Utils.Helpers
             }
         }
 
-        private static void UnZipFirst(string zipFilePath,string password, string unZipDir, out string framewareName)
+        private static void UnZipEntries(string zipFilePath,string password, string unZipDir, out string firmwareName)
         {
-            framewareName = "";
+            firmwareName = "";
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipFilePath)))
             {
                 if (!string.IsNullOrEmpty(password))
@@ -167,19 +167,19 @@ namespace LCT.Utils.Helpers
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
                     string directoryName = Path.GetDirectoryName(theEntry.Name);
-                    if (string.IsNullOrEmpty(framewareName))
-                        framewareName = directoryName;
+                    if (string.IsNullOrEmpty(firmwareName))
+                        firmwareName = directoryName;
                     //create directory
                     if (!string.IsNullOrEmpty(directoryName))
                     {
                         Directory.CreateDirectory(GetEntryPath(unZipDir, directoryName));
                     }
-                    UnZipSecond(unZipDir, theEntry, s);
+                    UnZipEntry(unZipDir, theEntry, s);
                 }
             }
        }
 
-        private static void UnZipSecond(string unZipDir, ZipEntry theEntry, ZipInputStream s)
+        private static void UnZipEntry(string unZipDir, ZipEntry theEntry, ZipInputStream s)
         {
             if (theEntry==null||Path.GetFileName(theEntry.Name) == string.Empty||unZipDir==string.Empty||string.IsNullOrEmpty(unZipDir))
             {

@@ -164,11 +164,11 @@ namespace LCT.Utils.Tests
             }
 
             Assert.False(CommonHelper.UnZip(zip, "wrong", Path.Combine(_root, "bad"), out _));
-            Assert.True(CommonHelper.UnZip(zip, "nova", string.Empty, out string framewarePath));
+            Assert.True(CommonHelper.UnZip(zip, "nova", string.Empty, out string firmwarePath));
 
-            Assert.Equal(Path.Combine(_root, "fw", "FW_V1"), framewarePath);
-            Assert.Equal("FW_V1/app.bin", File.ReadAllText(Path.Combine(framewarePath, "app.bin")));
-            Assert.Equal("FW_V1/cfg/x.ini", File.ReadAllText(Path.Combine(framewarePath, "cfg", "x.ini")));
+            Assert.Equal(Path.Combine(_root, "fw", "FW_V1"), firmwarePath);
+            Assert.Equal("FW_V1/app.bin", File.ReadAllText(Path.Combine(firmwarePath, "app.bin")));
+            Assert.Equal("FW_V1/cfg/x.ini", File.ReadAllText(Path.Combine(firmwarePath, "cfg", "x.ini")));
         }
 
         [Fact]

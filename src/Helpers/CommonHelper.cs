@@ -390,10 +390,10 @@ namespace LCT.Utils.Helpers
                 DHCPMsgType dhcpMsgType = dhcpRequest.GetMsgType();
                 //获取全部选项
                 var infos = dhcpRequest.GetAllOptions();
-                string hnn = null;
+                string clientHostName = null;
 
                 //获取主机名
-                hnn = GetDhcpStr(infos, hnn);
+                clientHostName = GetClientHostName(infos, clientHostName);
 
                 DHCPOption[] options = dhcpRequest.GetRequestedOptionsList();
                 if (options != null)
@@ -412,7 +412,7 @@ namespace LCT.Utils.Helpers
                 dhcpOptions.IPAddressLeaseTime = 216000;
                 dhcpOptions.DomainNameServers = MnetworkInterface.GetIPProperties().DnsAddresses.ToArray();
                 //是否是本机
-                if (!string.IsNullOrWhiteSpace(HostName) && !string.IsNullOrWhiteSpace(hnn) && HostName == hnn)
+                if (!string.IsNullOrWhiteSpace(HostName) && !string.IsNullOrWhiteSpace(clientHostName) && HostName == clientHostName)
                 {
                     if (dhcpMsgType == DHCPMsgType.DHCPDISCOVER)
                     {
@@ -447,7 +447,7 @@ namespace LCT.Utils.Helpers
             }
         }
 
-        private string GetDhcpStr(Dictionary<DHCPOption, byte[]> options, string hnn)
+        private string GetClientHostName(Dictionary<DHCPOption, byte[]> options, string clientHostName)
         {
             foreach (var item in options.Keys)
             {
@@ -456,12 +456,12 @@ namespace LCT.Utils.Helpers
                     string str = ByteArrayToString(options[item]);
                     if (str.Contains("("))
                     {
-                        hnn = str.Substring(str.IndexOf('(') + 1, str.IndexOf(')') - str.IndexOf('(') - 1);
+                        clientHostName = str.Substring(str.IndexOf('(') + 1, str.IndexOf(')') - str.IndexOf('(') - 1);
                     }
                 }
             }
 
-            return hnn;
+            return clientHostName;
         }
 
         private string ByteArrayToString(byte[] ar)
@@ -572,11 +572,11 @@ namespace LCT.Utils.Helpers
                     && "127.0.0.1" != address.Address.ToString()   //不算回环地址
                     && properties.GatewayAddresses != null)  //网关地址不为空
                 {
-                    bool key = false;
+                    bool hasGateway = false;
 
                     // BA66的地址会获取到0.0.0.0的网关，所以在外层需要进行判断
-                    key = ChangeAddress(properties, key);
-                    if (key == false)
+                    hasGateway = HasGateway(properties, hasGateway);
+                    if (hasGateway == false)
                     {
                         //当为真实的IPv4地址，创建新的DHCP服务
                         GetDhcpManager(ni, address);
@@ -588,21 +588,21 @@ namespace LCT.Utils.Helpers
         /// 判断属性是否合法
         /// </summary>
         /// <param name="properties"></param>
-        /// <param name="key"></param>
+        /// <param name="hasGateway"></param>
         /// <returns></returns>
-        private static bool ChangeAddress(IPInterfaceProperties properties, bool key)
+        private static bool HasGateway(IPInterfaceProperties properties, bool hasGateway)
         {
             foreach (GatewayIPAddressInformation givenInfo in properties.GatewayAddresses)
             {
                 //为0.0.0.0代表为BA66地址，拒绝其自动去监听BA66的连接
                 if ("0.0.0.0" != givenInfo.Address.ToString())
                 {
-                    key = true;
+                    hasGateway = true;
                     break;
                 }
             }
 
-            return key;
+            return hasGateway;
         }
         /// <summary>
         /// 获取DHCP服务管理

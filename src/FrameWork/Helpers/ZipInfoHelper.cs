@@ -369,7 +369,7 @@ namespace LCT.Utils.Helpers
             var dirName = Directory.GetParent(zipFilePath).FullName;
             if (!File.Exists(dirName))
             {
-                DirectoryInfo directoryInfo = new DirectoryInfo(@dirName);
+                DirectoryInfo directoryInfo = new DirectoryInfo(dirName);
                 directoryInfo.Create();
             }
             if (new FileInfo(zipFilePath).Exists)
